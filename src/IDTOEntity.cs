@@ -1,0 +1,7 @@
+namespace Common.Data.DTO
+{
+    public interface IDTOEntity
+    {
+        string ID { get; set; }
+    }
+}
