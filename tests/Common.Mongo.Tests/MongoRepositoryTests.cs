@@ -83,6 +83,7 @@ namespace Common.Mongo.Tests
             var order = (await repository.GetAll()).Single();
             order.Name = "b";
             await repository.ReplaceOne(order);
+            // Identical content is matched, not modified.
             await repository.ReplaceOne(order);
             Assert.Equal("b", (await repository.GetAll()).Single().Name);
             await Assert.ThrowsAsync<Exception>(() => repository.ReplaceOne(new Order { ID = "unknown" }));
