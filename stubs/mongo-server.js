@@ -10,8 +10,7 @@ const read = (buf, at) => BSON.deserialize(buf.subarray(at, at + buf.readInt32LE
 function run(cmd) {
     const name = Object.keys(cmd)[0];
     if (/^(hello|ismaster)$/i.test(name))
-        return { ismaster: true, isWritablePrimary: true, helloOk: true, minWireVersion: 0, maxWireVersion: 17,
-            maxBsonObjectSize: 16777216, maxMessageSizeBytes: 48000000, maxWriteBatchSize: 100000, localTime: new Date(), ok: 1 };
+        return { ismaster: true, isWritablePrimary: true, helloOk: true, minWireVersion: 0, maxWireVersion: 17, ok: 1 };
     const ns = `${cmd.$db}.${cmd[name]}`, docs = (collections[ns] ??= []);
     const found = (filter) => new Query(filter).find(docs).all();
     let n = 0, nModified = 0;
