@@ -88,7 +88,7 @@ namespace Common.Mongo
             // several match.
             if (result.DeletedCount < 1)
                 throw new Exception(string.Format("Did not DeleteOne for the {0} entity with filter: {1}", 
-                    typeof(TDataEntity).Name, filter.ToJson()));
+                    typeof(TDataEntity).Name, filter.Render(new(GetCollection().DocumentSerializer, GetCollection().Settings.SerializerRegistry)).ToJson()));
         }
 
         private IMongoCollection<TDataEntity> GetCollection()

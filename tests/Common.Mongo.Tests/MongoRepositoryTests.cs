@@ -97,7 +97,7 @@ namespace Common.Mongo.Tests
             await repository.DeleteOne(id);
             await repository.DeleteOne((FilterDefinition<Order>)"{ Name: 'b' }");
             Assert.Equal("b", (await repository.GetAll()).Single().Name);
-            await Assert.ThrowsAsync<Exception>(() => repository.DeleteOne(id));
+            Assert.Contains(id, (await Assert.ThrowsAsync<Exception>(() => repository.DeleteOne(id))).Message);
         }
 
         [Fact]
